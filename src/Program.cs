@@ -122,8 +122,27 @@ namespace procIDStatus
     }
 
 
+    /// <summary>
+    /// Kills the running process whose id is given in args[1] and returns 1, or returns 0 when no
+    /// process has that id. The match is the same exact string compare as the check.
+    /// </summary>
     public static int doProcessKill(string[] args)
         {
+            Console.WriteLine("In process kill");
+            // Get an array of all the processes running
+            System.Diagnostics.Process[] processlist = System.Diagnostics.Process.GetProcesses();
+
+            // find this processID in the list and kill it
+            for (int i = 0; i < processlist.Length; i++)
+            {
+                if (args[1].Equals(System.Convert.ToString(processlist[i].Id)))
+                {
+                    Console.WriteLine("Killing the process!!!!!!");
+                    processlist[i].Kill();
+                    return 1;
+                }
+            }
+            Console.WriteLine("DID NOT FIND the process to kill!!!!!!");
             return 0;
         }
 
