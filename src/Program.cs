@@ -209,6 +209,7 @@ namespace procIDStatus
                             
                         }
                     }
+                    sr.Close();
                 }
             }
 
